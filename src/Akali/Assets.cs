@@ -1,6 +1,5 @@
 using Akali;
 using R2API;
-using R2API.Networking;
 using R2API.Utils;
 using RoR2;
 using System.Reflection;
