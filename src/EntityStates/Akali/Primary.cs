@@ -53,6 +53,7 @@ namespace EntityStates.Akali
 
                 // Start attack animation
                 netFloatContainer = new ClientAnimatorFloatContainer();
+                netFloatContainer.characterDirection = characterDirection.gameObject;
                 netFloatContainer.animName = "attackSpeed";
                 netFloatContainer.animFloat = 1f;
 
