@@ -22,6 +22,7 @@ public class PrimaryTests
         Assert.Equal(new[] { "attack_1", "attack_2" }, host.Animator.triggers);
         Assert.Equal(480f - 2 * 4 * 12f, ahead.health);
         Assert.Equal(480f, behind.health);
+        Assert.Equal(2, GlobalEventManager.instance.enemiesHit.Count(g => g == ahead.gameObject));
         Assert.Equal(145f, host.Akali.GetComponent<HealthComponent>().health);
         Assert.Equal(2, AkSoundEngine.posted.Count(p => p.Key == Akali.Sounds.AkaliAttackHit));
     }
