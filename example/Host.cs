@@ -40,7 +40,6 @@ namespace Example
             Akali = Spawn(survivor.bodyPrefab, 0, 0, TeamIndex.Player);
         }
 
-        public static SurvivorDef Survivor => survivor;
         public InputBankTest Input => Akali.GetComponent<InputBankTest>();
         public Animator Animator => Akali.GetComponent<CharacterDirection>().modelAnimator;
         public GenericSkill Special => Akali.GetComponent<SkillLocator>().special;

@@ -88,7 +88,7 @@ namespace UnityEngine
             Resume(c => !(c.routine.Current is WaitForFixedUpdate) && c.yieldedAtStep < step && Time.time >= c.resumeAt - 1e-4f);
             foreach (var (obj, _) in due.Where(d => d.at <= Time.time + 1e-4f).ToArray())
             {
-                due.RemoveAll(d => d.obj == obj);
+                due.RemoveAll(d => ReferenceEquals(d.obj, obj));
                 Object.DestroyImmediate(obj);
             }
         }
