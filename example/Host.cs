@@ -22,6 +22,7 @@ namespace Example
     {
         private static SurvivorDef survivor;
         private static HashSet<GameObject> world;
+        private static NetworkUser localUser;
         private static readonly Dictionary<uint, string> soundNames = typeof(global::Akali.Sounds).GetFields()
             .ToDictionary(f => (uint)f.GetValue(null), f => f.Name);
 
@@ -38,6 +39,7 @@ namespace Example
             MiniRpc.Delivered.Clear();
             PlayerLoop.Exceptions.Clear();
             Akali = Spawn(survivor.bodyPrefab, 0, 0, TeamIndex.Player);
+            localUser.currentBody = Akali.GetComponent<CharacterBody>();
         }
 
         public InputBankTest Input => Akali.GetComponent<InputBankTest>();
@@ -61,7 +63,8 @@ namespace Example
             ContentManager.SetContentPacks(new List<ContentPack> { gamePack });
             var user = new GameObject("LocalUser");
             user.AddComponent<UnityEngine.Networking.NetworkIdentity>();
-            user.AddComponent<NetworkUser>().isLocalPlayer = true;
+            localUser = user.AddComponent<NetworkUser>();
+            localUser.isLocalPlayer = true;
             survivor = ContentManager.survivorDefs.First(s => s.cachedName == "Akali");
             world = new HashSet<GameObject>(PlayerLoop.LiveObjects);
         }

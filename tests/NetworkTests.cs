@@ -50,4 +50,21 @@ public class NetworkTests
         Assert.Equal(new[] { remote }, MiniRpc.Delivered.Where(d => d.target == Target.Client).Select(d => d.user));
         Assert.Equal(new[] { "wave" }, host.Animator.triggers);
     }
+
+    [Fact]
+    public void ASecondLocalPlayersWalkIsRelayedAsHersToTheFirstPlayer()
+    {
+        var host = new Host();
+        var first = NetworkUser.readOnlyInstancesList.Single(u => u.isLocalPlayer);
+        var second = host.AddUser();
+        second.isLocalPlayer = true;
+        second.currentBody = first.currentBody;
+        first.currentBody = null;
+        host.Input.moveVector = Vector3.forward;
+        PlayerLoop.Run(0.1f);
+
+        var walking = MiniRpc.Delivered.Where(d => d.message is Plugin.ClientAnimatorBoolContainer b && b.animName == "isWalking");
+        Assert.Equal(new[] { second }, walking.Where(d => d.target == Target.Server).Select(d => d.user).Distinct());
+        Assert.Equal(new[] { first }, walking.Where(d => d.target == Target.Client).Select(d => d.user).Distinct());
+    }
 }

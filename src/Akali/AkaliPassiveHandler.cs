@@ -58,6 +58,7 @@ namespace Akali
         private float stealthFadeDuration = 0.25f;
         private float stealthCurrentTimer = 0f;
 
+        private GameObject stealthCanvas;
         private Image stealthOverlayImage;
         private Color stealthOverlayColor;
         private Color stealthOverlayEndColor;
@@ -73,9 +74,9 @@ namespace Akali
             direction = this.transform.GetComponentInChildren<CharacterDirection>();
             body = this.transform.GetComponentInChildren<CharacterBody>();
             thisInstance = GetComponent<NetworkIdentity>();
-            // Picks the user whose netId matches this object's; can be null if none matches, and
-            // that null is passed to every network request below.
-            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.netId == thisInstance.netId).FirstOrDefault();
+            // Picks the user who plays this body; can be null if none does, and that null is
+            // passed to every network request below.
+            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == body).FirstOrDefault();
             netTriggerContainer = new ClientAnimatorTriggerContainer();
             netTriggerContainer.characterDirection = direction.gameObject;
             netTriggerContainer.animName = "beginPassive";
@@ -86,12 +87,18 @@ namespace Akali
             // cut off mid-decay.
             baseMovementSpeed = body.baseMoveSpeed;
 
-            var canvas = UnityEngine.Object.Instantiate(Assets.StealthCanvas);
+            stealthCanvas = UnityEngine.Object.Instantiate(Assets.StealthCanvas);
             // Takes the first image whose name contains "Vignette"; the next line throws if there
             // is none.
-            this.stealthOverlayImage = canvas.GetComponentsInChildren<Image>().Where(x => x.name.Contains("Vignette")).FirstOrDefault();
+            this.stealthOverlayImage = stealthCanvas.GetComponentsInChildren<Image>().Where(x => x.name.Contains("Vignette")).FirstOrDefault();
             stealthOverlayColor = this.stealthOverlayImage.color;
             stealthOverlayEndColor = new Color(stealthOverlayColor.r, stealthOverlayColor.g, stealthOverlayColor.b, stealthOverlayOpacity);
+        }
+
+        // The overlay is not under the body, so it goes with the handler.
+        private void OnDestroy()
+        {
+            Destroy(stealthCanvas);
         }
 
         public void AttemptSpawnPassive(Vector3 spawnPos)

@@ -1,7 +1,8 @@
 // Stand-in for MiniRpcLib (namespaces MiniRpcLib, MiniRpcLib.Action). Each call sends its message
 // for real: written to bytes with Serialize, read into a fresh instance (no constructor run) with
-// Deserialize, and handed on. A server action runs with the sending local user; a client action on
-// the target user, or on every user when the target is null. Each delivery is kept in Delivered.
+// Deserialize, and handed on. A server action runs with the sending user given, or else the first
+// local user; a client action on the target user, or on every user when the target is null. Each
+// delivery is kept in Delivered.
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -41,7 +42,7 @@ namespace MiniRpcLib
             var writer = new NetworkWriter();
             ((MessageBase)(object)argument).Serialize(writer);
             var bytes = writer.ToArray();
-            var users = this.target == Target.Server
+            var users = this.target == Target.Server && target == null
                 ? NetworkUser.readOnlyInstancesList.Where(u => u.isLocalPlayer).Take(1)
                 : target != null ? new[] { target } : NetworkUser.readOnlyInstancesList;
             foreach (var user in users.ToArray())

@@ -87,8 +87,13 @@ namespace RoR2
     {
         private static readonly List<NetworkUser> instancesList = new List<NetworkUser>();
 
-        // The user of this machine's player; MiniRpc sends as this user.
+        // A user of this machine's players; MiniRpc sends as the first one unless given another.
         public bool isLocalPlayer;
+
+        // The body this user plays; the host sets it when it spawns the user's body.
+        public CharacterBody currentBody;
+
+        public CharacterBody GetCurrentBody() => currentBody;
 
         public static IReadOnlyList<NetworkUser> readOnlyInstancesList => instancesList.Where(u => u).ToList();
 

@@ -51,6 +51,7 @@ namespace UnityEngine
             go.transform.SetParent(null);
             foreach (var t in go.GetComponentsInChildren<Transform>(true))
             {
+                foreach (var b in t.gameObject.components.OfType<MonoBehaviour>().Where(b => b.awoken)) PlayerLoop.Send(b, "OnDestroy");
                 t.gameObject.destroyed = true;
                 t.gameObject.components.ForEach(x => x.destroyed = true);
                 PlayerLoop.live.Remove(t.gameObject);

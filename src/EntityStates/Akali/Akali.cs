@@ -74,9 +74,9 @@ namespace EntityStates.Akali
 
             // Setup user
             thisInstance = GetComponent<NetworkIdentity>();
-            // Finds the NetworkUser whose netId equals this body's netId. If none matches,
-            // thisUser is null and that null is passed to every request below.
-            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.netId == thisInstance.netId).FirstOrDefault();
+            // Finds the NetworkUser who plays this body. If none does, thisUser is null and that
+            // null is passed to every request below.
+            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
         }
 
         private NetworkIdentity thisInstance;

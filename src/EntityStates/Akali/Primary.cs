@@ -49,7 +49,7 @@ namespace EntityStates.Akali
             {
                 // Setup user
                 thisInstance = base.GetComponent<NetworkIdentity>();
-                thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.netId == thisInstance.netId).FirstOrDefault();
+                thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
 
                 // Start attack animation
                 netFloatContainer = new ClientAnimatorFloatContainer();

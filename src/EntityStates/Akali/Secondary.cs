@@ -51,7 +51,7 @@ namespace EntityStates.Akali
             if (!isAuthority)
                 return;
             thisInstance = GetComponent<NetworkIdentity>();
-            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.netId == thisInstance.netId).FirstOrDefault();
+            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
 
             triggerContainer = new ClientAnimatorTriggerContainer() 
             {
@@ -77,9 +77,9 @@ namespace EntityStates.Akali
             yield return new WaitForSeconds(hitDuration * kunaiEffectDelayPercent);
             
             Quaternion rota = Util.QuaternionSafeLookRotation(inputBank.aimDirection);
-            // Starting angle is -15 * 5 / 2 = -37.5, giving headings of -37.5, -22.5, -7.5, 7.5
-            // and 22.5. With an odd count the fan is therefore not centred on the aim direction.
-            float curRotationOffset = -rotationOffset * numKunais / 2;
+            // Starting angle is -15 * (5 - 1) / 2 = -30, giving headings of -30, -15, 0, 15 and
+            // 30, centred on the aim direction like the damage boxes.
+            float curRotationOffset = -rotationOffset * (numKunais - 1) / 2;
 
             List<GameObject> kunais = new List<GameObject>();
 

@@ -46,7 +46,7 @@ namespace EntityStates.Akali
             kineMotor = GetComponent<KinematicCharacterMotor>();
 
             thisInstance = GetComponent<NetworkIdentity>();
-            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.netId == thisInstance.netId).FirstOrDefault();
+            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
             triggerContainer = new global::Akali.Akali.ClientAnimatorTriggerContainer()
             {
                 animName = animDash1Trigger,

@@ -70,7 +70,7 @@ namespace EntityStates.Akali
             // This handles the networking for the triggers, and is decently important.
             if (!base.isAuthority) return;
             thisInstance = GetComponent<NetworkIdentity>();
-            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.netId == thisInstance.netId).FirstOrDefault();
+            thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
 
             triggerContainer = new global::Akali.Akali.ClientAnimatorTriggerContainer()
             {
