@@ -42,9 +42,9 @@ namespace MiniRpcLib
             var writer = new NetworkWriter();
             ((MessageBase)(object)argument).Serialize(writer);
             var bytes = writer.ToArray();
-            var users = this.target == Target.Server && target == null
-                ? NetworkUser.readOnlyInstancesList.Where(u => u.isLocalPlayer).Take(1)
-                : target != null ? new[] { target } : NetworkUser.readOnlyInstancesList;
+            var users = target != null ? new[] { target }
+                : this.target == Target.Server ? NetworkUser.readOnlyInstancesList.Where(u => u.isLocalPlayer).Take(1)
+                : NetworkUser.readOnlyInstancesList;
             foreach (var user in users.ToArray())
             {
                 var copy = (T)FormatterServices.GetUninitializedObject(typeof(T));
