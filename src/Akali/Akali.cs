@@ -571,7 +571,7 @@ namespace Akali
             // Temporary measure to ensure nothing gets overwritten from other
             // characters when the ragdoll and body get synced.
             GameObject bodyPrefab = PrefabAPI.InstantiateClone(Resources.Load<GameObject>("prefabs/characterbodies/commandobody"), "akaliBody");
-            var a = Resources.Load<GameObject>("prefabs/characterbodies/commandobody");
+            var commandoBodyPrefab = Resources.Load<GameObject>("prefabs/characterbodies/commandobody");
             GameObject displayPrefab = PrefabAPI.InstantiateClone(Resources.Load<GameObject>("prefabs/characterdisplays/commandodisplay"), "akaliDisplay", false);
             
             RegisterModelSwap(bodyPrefab, displayPrefab);
@@ -581,7 +581,7 @@ namespace Akali
             RegisterStats(bodyComponent);
 
             if(!bodyComponent.preferredPodPrefab)
-                bodyComponent.preferredPodPrefab = a.GetComponentInChildren<CharacterBody>().preferredPodPrefab;
+                bodyComponent.preferredPodPrefab = commandoBodyPrefab.GetComponentInChildren<CharacterBody>().preferredPodPrefab;
 
             EntityStateMachine entstate = bodyComponent.GetComponent<EntityStateMachine>();
             entstate.mainStateType = new SerializableEntityStateType(typeof(EntityStates.Akali.Akali));

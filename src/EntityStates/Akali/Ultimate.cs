@@ -117,9 +117,9 @@ namespace EntityStates.Akali
         {
             // Both motors are checked, because they are only set on the authority or may already
             // be destroyed.
-            if ((bool)kineMotor)
+            if (kineMotor)
                 kineMotor.MustUnground = false;
-            if ((bool)characterMotor)
+            if (characterMotor)
                 characterMotor.velocity *= 0.05f;
 
             // Run on the body, because this state is ending. Exiting for any reason starts the
@@ -143,13 +143,10 @@ namespace EntityStates.Akali
 
         private Collider[] CollectEnemies(Vector3 position, Vector3 scale)
         {
-            Vector3 vector = position;
             // The sphere radius is half the x scale, so dash1Radius 5 gives a radius of 2.5.
-            float num = scale.x / 2f;
+            float radius = scale.x / 2f;
 
-            Collider[] array = Physics.OverlapSphere(vector, num, LayerIndex.entityPrecise.mask);
-
-            return array;
+            return Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask);
         }
 
         private bool ColliderDamage(Collider[] array, float damageMulti, float coeff)

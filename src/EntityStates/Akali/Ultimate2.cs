@@ -77,7 +77,7 @@ namespace EntityStates.Akali
             kineMotor.MustUnground = true;
             var colliders = CollectEnemies(transform.position, Vector3.one * dash2Radius);
 
-            bool hit = ColliderDamage(colliders, dash2Damage, dash2Coeff);
+            ColliderDamage(colliders, dash2Damage, dash2Coeff);
 
             if (base.fixedAge >= hitDuration)
             {
@@ -89,9 +89,9 @@ namespace EntityStates.Akali
 
         public override void OnExit()
         {
-            if ((bool)kineMotor)
+            if (kineMotor)
                 kineMotor.MustUnground = false;
-            if ((bool)characterMotor)
+            if (characterMotor)
                 characterMotor.velocity *= 0.05f;
 
             if (graffitiTrail)
@@ -129,12 +129,9 @@ namespace EntityStates.Akali
 
         private Collider[] CollectEnemies(Vector3 position, Vector3 scale)
         {
-            Vector3 vector = position;
-            float num = scale.x / 2f;
+            float radius = scale.x / 2f;
 
-            Collider[] array = Physics.OverlapSphere(vector, num, LayerIndex.entityPrecise.mask);
-
-            return array;
+            return Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask);
         }
 
         private bool ColliderDamage(Collider[] array, float damageMulti, float coeff)
