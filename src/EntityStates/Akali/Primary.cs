@@ -131,7 +131,7 @@ namespace EntityStates.Akali
             var colliders = array.Where(x => x.GetComponent<HurtBox>() != null);
 
             List<HurtBoxGroup> uniqueColliders = new List<HurtBoxGroup>();
-            HurtBox nearestCollider = null;
+            HurtBox lastTarget = null;
             // Iterates the filtered colliders but fetches the HurtBox with GetComponentInChildren,
             // so the null check below still guards against a collider whose own HurtBox was the
             // one matched.
@@ -156,7 +156,7 @@ namespace EntityStates.Akali
                 // Filter to only include enemies
                 if (hurtComponent.teamIndex == teamComponent.teamIndex)
                     continue;
-                nearestCollider = hurtComponent;
+                lastTarget = hurtComponent;
 
                 uniqueColliders.Add(hurtComponent.hurtBoxGroup);
 
@@ -180,11 +180,10 @@ namespace EntityStates.Akali
 				PlayFx(Assets.HitFx, hitPosition, Quaternion.identity, 1f);
             }
 
-            // Holds the last accepted target, not the nearest, so at most one hit sound plays per
-            // swing.
-            if (nearestCollider != null)
+            // Holds the last accepted target, so at most one hit sound plays per swing.
+            if (lastTarget != null)
             {
-                AkSoundEngine.PostEvent(attackSound, nearestCollider.gameObject);
+                AkSoundEngine.PostEvent(attackSound, lastTarget.gameObject);
             }
 
             return uniqueColliders?.Count() > 0;

@@ -125,8 +125,8 @@ namespace EntityStates.Akali
         {
             var initRotation = Util.QuaternionSafeLookRotation(inputBank.aimDirection);
             
-            var rightRota = initRotation * Quaternion.Euler(0, 15, 0);
-            var leftRota = initRotation * Quaternion.Euler(0, -15, 0);
+            var rightRota = initRotation * Quaternion.Euler(0, rotationOffset, 0);
+            var leftRota = initRotation * Quaternion.Euler(0, -rotationOffset, 0);
 
             // Negating Cross(aim, up) gives the character's right-hand direction, used to shift
             // the side boxes sideways.
@@ -162,8 +162,7 @@ namespace EntityStates.Akali
             var colliders = array.Where(x => x.GetComponent<HurtBox>() != null);
 
             List<HurtBoxGroup> uniqueColliders = new List<HurtBoxGroup>();
-            HurtBox nearestCollider = null;
-            Vector3 closestDistance = Vector3.zero;
+            Vector3 closestPoint = Vector3.zero;
             foreach (Collider collider in colliders)
             {
                 var hurtComponent = collider.GetComponentInChildren<HurtBox>();
@@ -185,7 +184,6 @@ namespace EntityStates.Akali
                 // Filter to only include enemies
                 if (hurtComponent.teamIndex == teamComponent.teamIndex)
                     continue;
-                nearestCollider = hurtComponent;
 
                 uniqueColliders.Add(hurtComponent.hurtBoxGroup);
 
@@ -209,13 +207,13 @@ namespace EntityStates.Akali
                 hitPosition.y = transform.position.y;
                 // Vector3.zero means no hit yet, so a hit exactly at the world origin would not be
                 // recorded.
-                if (closestDistance == Vector3.zero) closestDistance = hitPosition;
-                else if (Vector3.Distance(closestDistance, transform.position) > Vector3.Distance(hitPosition, transform.position)) closestDistance = hitPosition;
+                if (closestPoint == Vector3.zero) closestPoint = hitPosition;
+                else if (Vector3.Distance(closestPoint, transform.position) > Vector3.Distance(hitPosition, transform.position)) closestPoint = hitPosition;
             }
 
             // Tries to spawn the passive only when at least one enemy was hit, using the
             // horizontally nearest hit point.
-            if (closestDistance != Vector3.zero) passiveHandler.AttemptSpawnPassive(closestDistance);
+            if (closestPoint != Vector3.zero) passiveHandler.AttemptSpawnPassive(closestPoint);
 
             return uniqueColliders?.Count() > 0;
         }
