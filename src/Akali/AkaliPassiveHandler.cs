@@ -21,7 +21,6 @@ namespace Akali
     {
         private CharacterDirection direction;
         private CharacterBody body;
-        private NetworkIdentity thisInstance;
         private NetworkUser thisUser;
 
         //Passive Spawn
@@ -73,7 +72,6 @@ namespace Akali
         {
             direction = this.transform.GetComponentInChildren<CharacterDirection>();
             body = this.transform.GetComponentInChildren<CharacterBody>();
-            thisInstance = GetComponent<NetworkIdentity>();
             // Picks the user who plays this body; can be null if none does, and that null is
             // passed to every network request below.
             thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == body).FirstOrDefault();

@@ -73,13 +73,11 @@ namespace EntityStates.Akali
             }
 
             // Setup user
-            thisInstance = GetComponent<NetworkIdentity>();
             // Finds the NetworkUser who plays this body. If none does, thisUser is null and that
             // null is passed to every request below.
             thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
         }
 
-        private NetworkIdentity thisInstance;
         private NetworkUser thisUser;
 
         public override void Update()

@@ -22,7 +22,6 @@ namespace EntityStates.Akali
 		/// </summary>
 		private float exitTime = 0.26f;
         private bool exitedState = false;
-        private NetworkIdentity thisInstance = null;
         private NetworkUser thisUser = null;
 
         private float hitOffset = 3f;
@@ -48,7 +47,6 @@ namespace EntityStates.Akali
             if (base.isAuthority)
             {
                 // Setup user
-                thisInstance = base.GetComponent<NetworkIdentity>();
                 thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
 
                 // Start attack animation

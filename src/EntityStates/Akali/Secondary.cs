@@ -16,7 +16,6 @@ namespace EntityStates.Akali
     public class Secondary : BaseState
     {
         private ClientAnimatorTriggerContainer triggerContainer;
-        private NetworkIdentity thisInstance;
         private NetworkUser thisUser;
         private AkaliPassiveHandler passiveHandler;  
 
@@ -50,7 +49,6 @@ namespace EntityStates.Akali
 
             if (!isAuthority)
                 return;
-            thisInstance = GetComponent<NetworkIdentity>();
             thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
 
             triggerContainer = new ClientAnimatorTriggerContainer() 

@@ -17,7 +17,6 @@ namespace EntityStates.Akali
     public class Ultimate2 : BaseState
     {
         private global::Akali.Akali.ClientAnimatorTriggerContainer triggerContainer;
-        private NetworkIdentity thisInstance;
         private NetworkUser thisUser;
         private Vector3 aimDir;
         private KinematicCharacterMotor kineMotor;
@@ -49,7 +48,6 @@ namespace EntityStates.Akali
             aimDir = GetAimRay().direction.normalized;
             kineMotor = GetComponent<KinematicCharacterMotor>();
 
-            thisInstance = GetComponent<NetworkIdentity>();
             thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
             triggerContainer = new global::Akali.Akali.ClientAnimatorTriggerContainer()
             {

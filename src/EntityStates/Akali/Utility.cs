@@ -17,7 +17,6 @@ namespace EntityStates.Akali
     public class Utility : BaseState
     {
         private global::Akali.Akali.ClientAnimatorTriggerContainer triggerContainer;
-        private NetworkIdentity thisInstance;
         private NetworkUser thisUser;
         private AkaliPassiveHandler passiveHandler;
 
@@ -69,7 +68,6 @@ namespace EntityStates.Akali
 
             // This handles the networking for the triggers, and is decently important.
             if (!base.isAuthority) return;
-            thisInstance = GetComponent<NetworkIdentity>();
             thisUser = NetworkUser.readOnlyInstancesList.Where(x => x.GetCurrentBody() == characterBody).FirstOrDefault();
 
             triggerContainer = new global::Akali.Akali.ClientAnimatorTriggerContainer()
