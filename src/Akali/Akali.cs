@@ -541,7 +541,7 @@ namespace Akali
         private void RegisterModelSwap(GameObject bodyPrefab, GameObject displayPrefab)
         {
             SkinnedMeshRenderer[] bodyModels = displayPrefab.GetComponentsInChildren<SkinnedMeshRenderer>();
-            MeshRenderer[] tomeModels = displayPrefab.GetComponentsInChildren<MeshRenderer>();
+            MeshRenderer[] meshModels = displayPrefab.GetComponentsInChildren<MeshRenderer>();
             
             var cachedPrefab = PrefabAPI.InstantiateClone(Assets.MainAssetBundle.LoadAsset<GameObject>("Akali_Obj"), "akali_display", false);
             bool first = false;
@@ -557,7 +557,7 @@ namespace Akali
                 model.gameObject.SetActive(false);
             }
             
-            foreach (MeshRenderer model in tomeModels)
+            foreach (MeshRenderer model in meshModels)
             {
                 model.gameObject.SetActive(false);
             }
